@@ -15,7 +15,7 @@ public class RadialHotbar : BaseUnityPlugin
     ConfigEntry<bool> _includeItems;
     public static ConfigEntry<bool> HideStockBar;
     ConfigEntry<float> _deadzone;
-    ConfigEntry<float> _maxRadius;
+    ConfigEntry<float> _dragRange;
     ConfigEntry<float> _sens;
     ConfigEntry<float> _uiScale;
     ConfigEntry<float> _ringRadius;
@@ -41,7 +41,7 @@ public class RadialHotbar : BaseUnityPlugin
         _deadzone = Config.Bind("Selection", "Deadzone", 35f, new ConfigDescription(
             "How far you must drag before a slot is selected. Releasing inside the deadzone does nothing. "
             + "Values at or above Drag Range are clamped just below it.", new AcceptableValueRange<float>(0f, 140f)));
-        _maxRadius = Config.Bind("Selection", "DragRange", 140f, new ConfigDescription(
+        _dragRange = Config.Bind("Selection", "DragRange", 140f, new ConfigDescription(
             "Maximum drag distance (the cursor stops at this range). Smaller = less mouse travel to reach the edge.", new AcceptableValueRange<float>(40f, 400f)));
         _sens = Config.Bind("Selection", "Sensitivity", 6f, new ConfigDescription("Mouse sensitivity while the radial is open.", new AcceptableValueRange<float>(0.5f, 20f)));
         _uiScale = Config.Bind("Appearance", "UIScale", 1.0f, new ConfigDescription(
@@ -137,7 +137,7 @@ public class RadialHotbar : BaseUnityPlugin
             // seen, so the wheel would otherwise stay open.
             if (!Application.isFocused || key == KeyCode.None) { Close(false, ch, -1); return; }
 
-            float range = _maxRadius.Value;
+            float range = _dragRange.Value;
             // Keeps the deadzone at least 1 below the drag range, so a clamped drag can always
             // leave the deadzone. With range 40 and deadzone 140, the deadzone becomes 39.
             float deadzone = Mathf.Min(_deadzone.Value, range - 1f);
@@ -230,7 +230,7 @@ public class RadialHotbar : BaseUnityPlugin
         GUI.color = new Color(1f, 1f, 1f, 0.8f);
         // Mouse Y grows upward but screen Y grows downward, hence the minus. The factor maps the
         // drag range to half the ring radius, so the nub stays well inside the slots.
-        Vector2 nub = center + new Vector2(_accum.x, -_accum.y) * (rad / _maxRadius.Value) * 0.5f;
+        Vector2 nub = center + new Vector2(_accum.x, -_accum.y) * (rad / _dragRange.Value) * 0.5f;
         GUI.DrawTexture(new Rect(nub.x - 4 * s, nub.y - 4 * s, 8 * s, 8 * s), Texture2D.whiteTexture);
 
         // Name of the hovered item in the center of the ring.
